@@ -39,8 +39,9 @@ public static class Program
         {
             GameObject spawned = UnityEngine.Object.Instantiate(item.prefab.Prefab);
             spawned.SetActive(true);
-            Engine.Frame(Step);
             spawned.GetComponent<ItemToggle>().toggleState = true;
+            // The fuse is lit in this frame and burns from the next one on.
+            Engine.Frame(Step);
             float t = 0f;
             while (spawned != null && t < 10f)
             {

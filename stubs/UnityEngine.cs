@@ -95,7 +95,7 @@ namespace UnityEngine
                 foreach (Component c in go.components.ToArray())
                 {
                     Behaviour b = c as Behaviour;
-                    if (b == null || !b.enabled || !go.activeInHierarchy || b.gameObject == null)
+                    if (b == null || !b.enabled || !go.activeInHierarchy)
                         continue;
                     if (started.Add(b))
                         Call(b, "Start");

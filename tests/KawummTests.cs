@@ -74,7 +74,6 @@ namespace KawummPack.Tests
             Frames(Step);
             GameObject item = Add(UnityEngine.Object.Instantiate(Registered().First(i => i.itemName == name).prefab.Prefab));
             item.SetActive(true);
-            Engine.Frame(Step);
             item.GetComponent<ItemToggle>().toggleState = true;
             return item;
         }
