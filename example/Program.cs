@@ -25,9 +25,7 @@ public static class Program
         for (float t = 0f; t < 5f && registered.Count == 0; t += Step)
         {
             Engine.Frame(Step);
-            foreach (Item item in StatsManager.instance.itemDictionary.Values)
-                if (item.prefab.Prefab.GetComponent<KawummFuse>() != null)
-                    registered.Add(item);
+            registered = Registered();
         }
         if (registered.Count == 0)
             Console.WriteLine("Nothing was registered after 5 s.");
@@ -50,6 +48,16 @@ public static class Program
             }
             Console.WriteLine(item.itemName + (spawned == null ? " gone after " + t.ToString("0.00") + " s" : " still there after 10 s"));
         }
+    }
+
+    // The items the plug-in registered: their prefabs carry its fuse.
+    public static List<Item> Registered()
+    {
+        List<Item> found = new List<Item>();
+        foreach (Item item in StatsManager.instance.itemDictionary.Values)
+            if (item.prefab.Prefab.GetComponent<KawummFuse>() != null)
+                found.Add(item);
+        return found;
     }
 
     // A grenade as the game lists it, with its prefab.

@@ -22,7 +22,7 @@ namespace Photon.Pun
         {
             foreach (Component c in gameObject.components.ToArray())
             {
-                MethodInfo m = c.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                MethodInfo m = Engine.Method(c, methodName);
                 if (m != null && m.IsDefined(typeof(PunRPC), true))
                     m.Invoke(c, parameters);
             }

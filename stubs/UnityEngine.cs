@@ -110,9 +110,15 @@ namespace UnityEngine
 
         internal static void Call(object target, string method)
         {
-            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            MethodInfo m = Method(target, method);
             if (m != null)
                 m.Invoke(target, null);
+        }
+
+        // Found by name whether public or private, as the engine does.
+        internal static MethodInfo Method(object target, string method)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
     }
 

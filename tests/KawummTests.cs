@@ -54,11 +54,6 @@ namespace KawummPack.Tests
                 Engine.Frame(Step);
         }
 
-        private static Item[] Registered()
-        {
-            return StatsManager.instance.itemDictionary.Values.Where(i => i.prefab.Prefab.GetComponent<KawummFuse>() != null).ToArray();
-        }
-
         private static Item Other(string name)
         {
             Item item = Program.Grenade(name, Lit);
@@ -72,7 +67,7 @@ namespace KawummPack.Tests
             LoadPlugin();
             Program.Grenade("Explosive Grenade", Lit);
             Frames(Step);
-            GameObject item = Add(UnityEngine.Object.Instantiate(Registered().First(i => i.itemName == name).prefab.Prefab));
+            GameObject item = Add(UnityEngine.Object.Instantiate(Program.Registered().First(i => i.itemName == name).prefab.Prefab));
             item.SetActive(true);
             item.GetComponent<ItemToggle>().toggleState = true;
             return item;
@@ -152,7 +147,7 @@ namespace KawummPack.Tests
             GameObject templatePrefab = template.prefab.Prefab;
             Frames(Step);
 
-            Item[] items = Registered();
+            List<Item> items = Program.Registered();
             Assert.Contains("(Quelle: Explosive Grenade)", output.ToString());
             Assert.Equal(new[] { "Kawumm 50", "Kawumm 250", "Kawumm 5000" }, items.Select(i => i.itemName));
             Assert.Equal(new[] { 150f, 500f, 1800f }, items.Select(i => i.value.valueMin));
@@ -175,13 +170,13 @@ namespace KawummPack.Tests
             Frames(Step);
             Other("Explosive Cart");
             Frames(2f);
-            Assert.Empty(Registered());
+            Assert.Empty(Program.Registered());
 
             Program.Grenade("Stun Grenade", Lit);
             Frames(0.5f);
-            Assert.Empty(Registered());
+            Assert.Empty(Program.Registered());
             Frames(0.6f);
-            Assert.Equal(3, Registered().Length);
+            Assert.Equal(3, Program.Registered().Count);
         }
 
         [Fact]
@@ -234,7 +229,7 @@ namespace KawummPack.Tests
             Program.Grenade("Explosive Grenade", shader);
             Frames(Step);
 
-            Transform body = Registered()[0].prefab.Prefab.transform.Find("KawummVisual/Body");
+            Transform body = Program.Registered()[0].prefab.Prefab.transform.Find("KawummVisual/Body");
             Assert.Equal(expected, body.GetComponent<MeshRenderer>().sharedMaterial.shader.name);
         }
     }
