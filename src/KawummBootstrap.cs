@@ -365,8 +365,8 @@ namespace KawummPack
                 int c1 = v.Count; v.Add(new Vector3(0, y1, 0)); uv.Add(new Vector2(0.5f, 0.5f));
                 for (int i = 0; i < segs; i++)
                 {
-                    t.Add(c0); t.Add(i + 1); t.Add(i);
-                    t.Add(c1); t.Add(ringStride + i); t.Add(ringStride + i + 1);
+                    t.Add(c0); t.Add(i); t.Add(i + 1);
+                    t.Add(c1); t.Add(ringStride + i + 1); t.Add(ringStride + i);
                 }
             }
             Mesh m = new Mesh();

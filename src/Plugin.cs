@@ -58,6 +58,7 @@ namespace KawummPack
                     Log.LogWarning("Asset fehlt (Datei + Resource): " + file);
                     return null;
                 }
+                using (s)
                 using (MemoryStream ms = new MemoryStream())
                 {
                     byte[] buf = new byte[81920];

@@ -424,8 +424,11 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public void SetVertices(List<Vector3> vertices) { }
-        public void SetTriangles(List<int> triangles, int submesh) { }
+        public Vector3[] vertices;
+        public int[] triangles;
+
+        public void SetVertices(List<Vector3> vertices) { this.vertices = vertices.ToArray(); }
+        public void SetTriangles(List<int> triangles, int submesh) { this.triangles = triangles.ToArray(); }
         public void SetUVs(int channel, List<Vector2> uvs) { }
         public void RecalculateNormals() { }
         public void RecalculateBounds() { }

@@ -164,6 +164,31 @@ namespace KawummPack.Tests
         }
 
         [Fact]
+        public void BodyAndPlugFaceOutwardAtTheirEnds()
+        {
+            LoadPlugin();
+            Program.Grenade("Explosive Grenade", Lit);
+            Frames(Step);
+
+            Transform visual = Program.Registered()[0].prefab.Prefab.transform.Find("KawummVisual");
+            foreach (string part in new[] { "Body", "Plug" })
+            {
+                Mesh mesh = visual.Find(part).GetComponent<MeshFilter>().sharedMesh;
+                Vector3 middle = new Vector3(0f, mesh.vertices.Average(v => v.y), 0f);
+                for (int i = 0; i < mesh.triangles.Length; i += 3)
+                {
+                    Vector3 a = mesh.vertices[mesh.triangles[i]];
+                    Vector3 u = mesh.vertices[mesh.triangles[i + 1]] - a;
+                    Vector3 w = mesh.vertices[mesh.triangles[i + 2]] - a;
+                    // Front faces wind clockwise, so u x w is the normal that is seen.
+                    Vector3 normal = new Vector3(u.y * w.z - u.z * w.y, u.z * w.x - u.x * w.z, u.x * w.y - u.y * w.x);
+                    Vector3 outward = a + (u + w) / 3f - middle;
+                    Assert.True(normal.x * outward.x + normal.y * outward.y + normal.z * outward.z > 0f, part + " triangle " + i / 3);
+                }
+            }
+        }
+
+        [Fact]
         public void WaitsForItemsAndBuildsNothingWithoutAGrenade()
         {
             LoadPlugin();
