@@ -235,7 +235,7 @@ namespace KawummPack
             Vector3 a1 = new Vector3(0.02f, H / 2f + 0.07f, 0);
             Vector3 a2 = new Vector3(0.06f, H / 2f + 0.10f, 0);
             const int SEG = 4;
-            Vector3 cache = a0;
+            Vector3 prev = a0;
             for (int i = 1; i <= SEG; i++)
             {
                 float fr = i / (float)SEG;
@@ -248,13 +248,13 @@ namespace KawummPack
                     UnityEngine.Object.DestroyImmediate(col);
                 g.name = "Fuse" + i;
                 g.transform.SetParent(vis.transform, false);
-                g.transform.localPosition = (cache + cur) / 2f;
-                g.transform.localRotation = Quaternion.FromToRotation(Vector3.up, (cur - cache).normalized);
+                g.transform.localPosition = (prev + cur) / 2f;
+                g.transform.localRotation = Quaternion.FromToRotation(Vector3.up, (cur - prev).normalized);
                 // The primitive cylinder is 2 units tall and 1 wide. Half the piece length as Y
                 // scale gives the exact length, and 0.012 is the diameter.
-                g.transform.localScale = new Vector3(0.012f, (cur - cache).magnitude / 2f, 0.012f);
+                g.transform.localScale = new Vector3(0.012f, (cur - prev).magnitude / 2f, 0.012f);
                 g.GetComponent<MeshRenderer>().sharedMaterial = lunte;
-                cache = cur;
+                prev = cur;
             }
 
             GameObject tip = new GameObject("FuseTip");
